@@ -63,8 +63,8 @@ namespace egFtpBackup
                 NameValueCollection secureAppSettings =
                     (NameValueCollection)ConfigurationManager.GetSection("secureAppSettings");
                 string host = secureAppSettings["FtpHost"];
-                // port is read but not passed to the client. A missing FtpPort converts to 0,
-                // while a value that is not a number throws here.
+                // A missing FtpPort converts to 0, the client's default port, while a value that
+                // is not a number throws here.
                 int port = Convert.ToInt32(secureAppSettings["FtpPort"]);
                 string userName = secureAppSettings["FtpUserName"];
                 string password = secureAppSettings["FtpPassword"];
@@ -72,7 +72,7 @@ namespace egFtpBackup
                 bool enableSSL = ((string)secureAppSettings["FtpEnableSsl"] == "1");
                 Logger.Log("Host: " + host);
                 Logger.Log("EnableSSL: "+ enableSSL);
-                egFtp.egFtp ftp = new egFtp.egFtp(host, userName, password, enableSSL);
+                egFtp.egFtp ftp = new egFtp.egFtp(host, port, userName, password, enableSSL);
                 EventListener listener = new EventListener(ftp);
 
                 switch (command)

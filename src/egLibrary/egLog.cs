@@ -27,7 +27,7 @@ namespace egLibrary
             {
                 string logFile = "";
                 if (LogFolder.Length > 0) {
-                    logFile = String.Format("{0}\\egFtpBackup.log", LogFolder);
+                    logFile = Path.Combine(LogFolder, "egFtpBackup.log");
                 }
                 return logFile;
             }
@@ -48,9 +48,9 @@ namespace egLibrary
         }
 
         /// <summary>
-        /// Walks at most two levels of InnerException; deeper causes are dropped. Each level also
-        /// goes through Log(string), so the file gets each part once on its own and then again
-        /// joined with "; ".
+        /// Walks at most two levels of InnerException; deeper causes are dropped. Each level goes
+        /// through Log(string), so the file gets each part once; the parts joined with "; " are
+        /// returned.
         /// </summary>
         public static string Log(Exception ex)
         {
@@ -63,7 +63,6 @@ namespace egLibrary
                     message += "; " + Log(String.Format("Error - Message: {0}, Source: {1}, StackTrace: {2}", ex.InnerException.InnerException.Message, ex.InnerException.InnerException.Source, ex.InnerException.InnerException.StackTrace));
                 }
             }
-            LogToFile(message);
             return message;
         }
 
