@@ -34,14 +34,14 @@ namespace egLibrary
         }
 
         /// <summary>
-        /// Opens, appends and closes on each call, so lines written before a crash stay on disk. An
-        /// exception while writing leaves the writer open.
+        /// Opens, appends and closes on each call, so lines written before a crash stay on disk. The
+        /// writer is closed even when writing throws.
         /// </summary>
         private static void LogToFile(string Message)
         {
             if (LogPath.Length>0)
             {
-                StreamWriter log = File.AppendText(LogPath);
+                using StreamWriter log = File.AppendText(LogPath);
                 log.WriteLine(Message);
                 log.Close();
             }
