@@ -69,7 +69,7 @@ namespace egFtpBackup
                 string userName = secureAppSettings["FtpUserName"];
                 string password = secureAppSettings["FtpPassword"];
                 // SSL is on only for the exact string "1"; "true" or a missing key turns it off.
-                bool enableSSL = ((string)secureAppSettings["FtpEnableSsl"] == "1");
+                bool enableSSL = (secureAppSettings["FtpEnableSsl"] == "1");
                 Logger.Log("Host: " + host);
                 Logger.Log("EnableSSL: "+ enableSSL);
                 egFtp.egFtp ftp = new egFtp.egFtp(host, port, userName, password, enableSSL);
